@@ -79,6 +79,7 @@ namespace DormeRen.WitchMaze
 		public void Reset () {
 			LeanTween.cancel(this.gameObject);
 			isMoving = false;
+			isControlByGamePad = false; // the cancelled tween no longer clears it
 			hasInput = false;
 			hasKey = false;
 			isAtPortal = false;
@@ -212,8 +213,7 @@ namespace DormeRen.WitchMaze
         /// <param name="direction"></param>
         public void MoveByDirection(string direction)
         {            
-            // Game-pad path. It skips CanMove, so a blocked press still plays the move sound and
-            // sets isControlByGamePad.
+            // Game-pad path. It skips CanMove, so a blocked press still plays the move sound.
             if (!game.started || game.completed || game.isPaused) return;
 
             if (isMoving == true) return;
@@ -230,11 +230,10 @@ namespace DormeRen.WitchMaze
 
             toucheCount = 0;
             hasInput = true;
-            // Blocks touch input in Update until the tween clears this flag. If no cell is free,
-            // no tween starts and the flag stays set until a later move completes.
-            isControlByGamePad = true;
-
             LetMoveNow(inputDirection);
+            // Blocks touch input in Update until the tween clears this flag. If no cell is free,
+            // no tween starts and the flag is not set.
+            isControlByGamePad = isMoving;
         }
 
         /// <summary>
@@ -496,13 +495,17 @@ namespace DormeRen.WitchMaze
 					lastZone = i;
 					isAtPortal = true;
 
-					// The slide is stopped and the position jumped, so any slide has to be started
-					// again, for example by RecheckMove.
+					// The slide is stopped and the position jumped; the arrival portal's trigger
+					// starts it again with RecheckMove.
 					LetStop();
 					LetMoveTo (p.cellX, p.cellY);
 				}
 
                 return;
+			}
+			if (portal != null) { // arrived at the other portal: slide on from it
+				RecheckMove ();
+				return;
 			}
 
             // Hit enemies objects. This time every kind of these enemies has their own class
@@ -522,7 +525,7 @@ namespace DormeRen.WitchMaze
                     game.UpdatePotions(potionNum);
                     if (potionNum == 0)
                     {
-                        shield.SetActive(false);
+                        this.shield.SetActive(false);
                     }
                     Destroy(other.gameObject);
                     return;
