@@ -262,6 +262,7 @@ public class GameTests
         Assert.Equal((1, 1), Cell);
         Pad("Up", "Right", "Up");
         Assert.True(game.completed);
+        Assert.Equal("x0", game.gameDialog.GetComponent<EndGameDialog>().txtCandies.text);
         scene.Run("click next");
         Assert.Equal(" 1", game.txtLevel.text);
         Assert.Equal((5, 5), Cell);
