@@ -220,6 +220,7 @@ public class GameTests
         Assert.Null(SlideFrom(9, 5, Direction.Right));
         Assert.False(witch.CanMove(Direction.Right));
         Assert.Equal(new Vector2(-1, -1), witch.FindLastEmptyCell(Direction.Right));
+        Assert.Equal(new Vector2(0, 5), witch.FindLastEmptyCell(Direction.Left)); // the map's edge too
     }
 
     [Fact]

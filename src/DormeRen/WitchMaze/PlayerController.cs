@@ -85,6 +85,7 @@ namespace DormeRen.WitchMaze
 			isAtPortal = false;
 			candyNum = 0;
 			potionNum = 0;
+			shield.SetActive(false); // no charge, no shield
 			lastZone = 0;
 		}
 
@@ -381,9 +382,7 @@ namespace DormeRen.WitchMaze
 			int foundX = cellX;
 			int foundY = cellY;
 			if(direction == Direction.Left) {
-				// The loop stops at i > 0, so index 0 is never tested and never returned as a
-				// found cell.
-				for(int i = cellX; i > 0; --i) {
+				for(int i = cellX; i >= 0; --i) {
 					if(walls[i, cellY] == null) {
 						foundX = i;
 						foundY = cellY;
@@ -392,7 +391,7 @@ namespace DormeRen.WitchMaze
 					}
 				}
 			} else if(direction == Direction.Down) {
-				for(int i = cellY; i > 0; --i) {
+				for(int i = cellY; i >= 0; --i) {
 					if(walls[cellX, i] == null) {
                     	foundX = cellX;
 						foundY = i;
