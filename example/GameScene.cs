@@ -88,10 +88,9 @@ public class GameScene {
 
     // The label's icon, at the top of the screen.
     static GameObject Icon (string name, float x) {
-        GameObject icon = new GameObject (name, typeof (RectTransform));
+        GameObject icon = new GameObject (name);
         icon.AddComponent<Image> ();
         icon.transform.position = new Vector3 (x, Screen.height - 100, 0);
-        ((RectTransform)icon.transform).sizeDelta = new Vector2 (64, 64);
         return icon;
     }
 

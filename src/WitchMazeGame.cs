@@ -329,9 +329,6 @@ public class WitchMazeGame : MonoBehaviour {
                 }
                 // when the icon reach the label, then display a highlight fx
                 if (highLightFx) {
-                    float sizeX = (newIcon.transform as RectTransform).sizeDelta.x;
-                    float sizeY = (newIcon.transform as RectTransform).sizeDelta.y;
-
                     highLightFx.SetActive(true);
 
                     // destroy highlight fx
@@ -381,7 +378,6 @@ public class WitchMazeGame : MonoBehaviour {
 
     public void DismissDialog()
     {
-        AdsController ads = FindObjectOfType<AdsController>();
         ads.HideAds();
 
         soundController.playSourceSound(SoundController.SoundSources.Click);

@@ -82,11 +82,10 @@ namespace UnityEngine
         public int layer;
         public Transform transform => GetComponent<Transform>();
 
-        // new GameObject(name, typeof(RectTransform)) gives a UI object.
-        public GameObject (string name, params Type[] components)
+        public GameObject (string name)
         {
             this.name = name;
-            AddComponent(components.Contains(typeof(RectTransform)) ? typeof(RectTransform) : typeof(Transform));
+            AddComponent<Transform>();
             Engine.objects.Add(this);
         }
 
@@ -115,11 +114,6 @@ namespace UnityEngine
         public Vector3 position, localPosition, localScale = Vector3.one;
         public Transform parent;
         public void SetParent (Transform parent, bool worldPositionStays) => this.parent = parent;
-    }
-
-    public class RectTransform : Transform
-    {
-        public Vector2 sizeDelta;
     }
 
     public class WaitForSeconds
