@@ -249,8 +249,8 @@ namespace DormeRen.WitchMaze
 			if (nextCell != null) {
 				isMoving = true;
 				ChangeDirectionSprite(targetDirection);
-				targetX = (int)nextCell.x;
-				targetY = (int)nextCell.y;
+				targetX = nextCell.x;
+				targetY = nextCell.y;
 
 				// The 0.5 offset matches LetMoveTo, so tween targets and teleports line up on the
 				// same point in each tile.
@@ -323,8 +323,6 @@ namespace DormeRen.WitchMaze
         public TilePos FindLastNeighborEmptyCell(Direction direction)
         {
             TileLayer walls = mapLoader.GetMap().GetTileLayer("Walls");
-
-            TileLayer gateLayers = mapLoader.GetMap().GetTileLayer("Gate");
             int x = cellX, y = cellY;
             TilePos nextCell = null, outCell = null;
 
@@ -343,8 +341,6 @@ namespace DormeRen.WitchMaze
                 y = nextCell.y;
             }
 
-            if (outCell == null)
-                return null;
             return outCell;
         }
 
@@ -353,9 +349,9 @@ namespace DormeRen.WitchMaze
         /// and each blocks only while closed. Gate cells with no matching Gate object never block.
         /// </summary>
         bool canPassGate(int x, int y, Direction direction) {
-            Tile transTile = mapLoader.GetMap().GetTileLayer("Gate").Tiles[x, y];
-            if (transTile != null) {
-                Gate gate = mapLoader.FindGate(transTile);
+            Tile gateTile = mapLoader.GetMap().GetTileLayer("Gate").Tiles[x, y];
+            if (gateTile != null) {
+                Gate gate = mapLoader.FindGate(gateTile);
                 if(gate != null) {
                     if(direction == Direction.Down || direction == Direction.Up) {
                         if(gate.isHorizontal && !gate.isOpenState) {
@@ -445,8 +441,8 @@ namespace DormeRen.WitchMaze
                 return;
 			}
 
-			Potion shield = other.gameObject.GetComponent<Potion> (); 
-			if (shield != null) {
+			Potion potion = other.gameObject.GetComponent<Potion> (); 
+			if (potion != null) {
 				soundController.playSourceSound(SoundController.SoundSources.EatPotion);
 				// Each potion adds one shield charge; the shield object shows while the count is
 				// above zero.
@@ -477,7 +473,7 @@ namespace DormeRen.WitchMaze
 				// Zones pair as 1↔2 and 3↔4, with the destination read from listPortal by index.
 				// This expects exactly four portals, listed in the order 0 to 3. Any other zone
 				// leaves p null.
-				int i = other.gameObject.GetComponent<Portal> ().zone;
+				int i = portal.zone;
 				Portal p = null;
 				if (i == 1) 
 					p = mapLoader.listPortal [1];
